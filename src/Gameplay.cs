@@ -493,9 +493,8 @@ public class Gameplay : MonoBehaviour
 		if ((Index >= 0) && m_ResourceGauges.TryGetValue(Resource, out Gauge))
 		{
 			Gauge.Value = ForSurvivalSystem ? SurvivalSystem[Index] : ExplorerTeam[Index];
-			// The warning level is always read from SurvivalSystem, even for explorer resources,
-			// using the explorer index.
-			Gauge.WarningLevel = SurvivalSystem.Data.Resources[Index].GetWarningLevel(SurvivalSystem[Index]);
+			// The warning level is read from the gauge's own resource, in its own system.
+			Gauge.WarningLevel = ForSurvivalSystem ? SurvivalSystem.Data.Resources[Index].GetWarningLevel(SurvivalSystem[Index]) : ExplorerTeam.Data.Resources[Index].GetWarningLevel(ExplorerTeam[Index]);
 		}
 		UpdateStatusBar();
 	}

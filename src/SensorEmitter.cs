@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+
+using UnityEngine;
+
+/// <summary>
+/// Makes its object known to every SensorDetector while it lives.
+/// </summary>
+public class SensorEmitter: MonoBehaviour
+{
+    static List<SensorEmitter> s_Emitters = new List<SensorEmitter>();
+    public static IList<SensorEmitter> Emitters { get { return s_Emitters.AsReadOnly(); } }
+
+    void Awake()
+    {
+        s_Emitters.Add(this);
+    }
+    void OnDestroy()
+    {
+        s_Emitters.Remove(this);
+    }
+}
