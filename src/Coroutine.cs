@@ -25,7 +25,6 @@ namespace Tools
 
         public void Start()
         {
-            Stop();
             m_Handle = m_Owner.StartCoroutine(m_Method(this));
         }
         public void Stop()

@@ -33,7 +33,7 @@ public class SensorDetector: MonoBehaviour
 
     void Update()
     {
-        foreach(SensorEmitter Emitter in new List<SensorEmitter>(SensorEmitter.Emitters))
+        foreach(SensorEmitter Emitter in SensorEmitter.Emitters)
         {
             bool IsInside = (Vector3.Distance(Emitter.transform.position, transform.position) < Radius);
             if(IsInside == m_EmittersInside.Contains(Emitter)) { continue; }

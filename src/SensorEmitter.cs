@@ -8,7 +8,7 @@ using UnityEngine;
 public class SensorEmitter: MonoBehaviour
 {
     static List<SensorEmitter> s_Emitters = new List<SensorEmitter>();
-    public static IList<SensorEmitter> Emitters { get { return s_Emitters.AsReadOnly(); } }
+    public static SensorEmitter[] Emitters { get { return s_Emitters.ToArray(); } }
 
     void Awake()
     {
