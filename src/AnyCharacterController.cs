@@ -160,11 +160,12 @@ public class AnyCharacterController: MonoBehaviour
             }
             else
             {
-                // The path is cleared before the final task runs, so that task may start a new
-                // path.
+                // The path and its final task are cleared before that task runs, so that it may
+                // start a new path with a final task of its own.
                 m_FollowPath = null;
-                if(m_FollowFinalTask != null) { m_FollowFinalTask(); }
+                FinalTaskMethod FinalTask = m_FollowFinalTask;
                 m_FollowFinalTask = null;
+                if(FinalTask != null) { FinalTask(); }
             }
         }
         else

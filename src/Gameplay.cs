@@ -391,10 +391,9 @@ public class Gameplay : MonoBehaviour
 			foreach (var Gauge in m_ResourceGauges.Values) Destroy(Gauge.gameObject);
 		}
 
-		// The gauge width is taken from the minimum corners of all graphics in the prefab. Max
-		// corners are reduced with Min as well, so the width comes from the smallest extent on
-		// each side.
-		var GroupeWidth = GaugePrefab.GetComponentsInChildren<Graphic>().Select(Element => Element.rectTransform.rect).Aggregate((R1, R2) => Rect.MinMaxRect(Mathf.Min(R1.min.x, R2.min.x), Mathf.Min(R1.min.y, R2.min.y), Mathf.Min(R1.max.x, R2.max.x), Mathf.Min(R1.max.y, R2.max.y))).width;
+		// The gauge width is taken from the rectangle that holds all graphics in the prefab: the
+		// minimum of their min corners and the maximum of their max corners.
+		var GroupeWidth = GaugePrefab.GetComponentsInChildren<Graphic>().Select(Element => Element.rectTransform.rect).Aggregate((R1, R2) => Rect.MinMaxRect(Mathf.Min(R1.min.x, R2.min.x), Mathf.Min(R1.min.y, R2.min.y), Mathf.Max(R1.max.x, R2.max.x), Mathf.Max(R1.max.y, R2.max.y))).width;
 		m_ResourceGauges = new Dictionary<App.Resource, GaugeController>();
 		for (int i=0; i<2; ++i)
 		{
@@ -549,11 +548,10 @@ public class Gameplay : MonoBehaviour
 
 	private void			ExecuteNextScene()
 	{
-		// The field is written directly and the throttle is set here instead. This throws if the
-		// player character has not been created yet, for example when a resource dies before the
-		// grid is ready.
+		// The field is written directly and the throttle is set here instead, when the player
+		// character exists: a resource may die before the grid is ready.
 		m_PlayerCharacterIsCurrentlyBusy = true;
-		m_PlayerCharacter.MotionThrottle = 0.0f;
+		if (m_PlayerCharacter != null) m_PlayerCharacter.MotionThrottle = 0.0f;
 		if (m_CurrentMissionState == MissionState.SuccessfulMission)
 		{
 			SceneManager.LoadScene("Success");

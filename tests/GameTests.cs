@@ -129,6 +129,12 @@ public class GameTests: IDisposable
         Assert.Contains("> Are you using ladder to go downward ? Press [Action #1] to proceed.", Shown());
         Act(4.0f);
         Assert.Same(Grid.GetRoom(0), PlayerRoom);
+        // A path's final task may start a new path, whose own final task then runs too.
+        bool ChainedTaskRan = false;
+        var Player = m_Session.Player;
+        Player.FollowPath(new[] { PlayerPosition }, () => Player.FollowPath(new[] { PlayerPosition }, () => ChainedTaskRan = true));
+        m_Session.Run(0.1f);
+        Assert.True(ChainedTaskRan);
     }
 
     void EnterRecyclerRoom()
