@@ -78,14 +78,14 @@ public class DoorController: MonoBehaviour
     {
         // The duration is lerped over the difficulty ratio, 0.5 if never stored, so the default
         // falls midway in the range.
-        float ExplorerSkillRatio = PlayerPrefs.GetFloat("Global Difficulty Ratio", 0.5f);
+        float DifficultyRatio = PlayerPrefs.GetFloat("Global Difficulty Ratio", 0.5f);
 
         m_IsOpened = false;
         m_IsOpening = false;
         m_OpeningCoroutine = null;
         m_Animators = GetComponentsInChildren<IStepAnimator>();
 
-        m_OpeningDuration = Data.OpeningDuration.GetLerp(ExplorerSkillRatio);
+        m_OpeningDuration = Data.OpeningDuration.GetLerp(DifficultyRatio);
     }
     void OnDestroy()
     {
