@@ -658,22 +658,21 @@ public class Gameplay : MonoBehaviour
 				if (Room != null)
 				{
 					var NeighborRoom = RoomGrid.GetNeighborRoom(Room, Door.Direction);
-					var OperationMustFail = false;
+					var OperationCanSucceed = false;
 					// The door can open only when the neighbour room has a door facing back in the
-					// matching direction. Despite its name, OperationMustFail is set to true when
-					// that door is found, and it then blocks the failure branch.
+					// matching direction. Otherwise the failure branch is offered.
 					if (NeighborRoom != null)
 					{
 						var TargetDirection = App.GetCompatible(Door.Direction);
 						var NeighborDoor = NeighborRoom.GetComponentsInChildren<DoorController>(true).FirstOrDefault(AnyDoor => (AnyDoor.Direction == TargetDirection));
 						if (NeighborDoor != null)
 						{
-							OperationMustFail = true;
+							OperationCanSucceed = true;
 							ActionPanel.DisplayMessage(SettingsForActionPanel.PendingActionColor, "Are you going to try to open the door now ? Press [Action #1] to proceed.");
 							m_PendingAction = new PendingAction(PendingActionType.OpenDoorWithSuccess, new OpenDoorContext(Emitter, Detector, Room, Door, NeighborRoom, NeighborDoor));
 						}
 					}
-					if (!OperationMustFail)
+					if (!OperationCanSucceed)
 					{
 						ActionPanel.DisplayMessage(SettingsForActionPanel.PendingActionColor, "Are you going to try to open the door now ? Press [Action #1] to proceed.");
 						m_PendingAction = new PendingAction(PendingActionType.OpenDoorWithFailure, new OpenDoorContext(Emitter, Detector, Room, Door, null, null));
