@@ -397,10 +397,9 @@ public class Gameplay : MonoBehaviour
 		m_ResourceGauges = new Dictionary<App.Resource, GaugeController>();
 		for (int i=0; i<2; ++i)
 		{
-			var ContainerRectTR = (i == 0) ? ResourceGaugePanel : ExplorerTeamPanel;
+			var ContainerPanel = (i == 0) ? ResourceGaugePanel : ExplorerTeamPanel;
 			var GaugeCount = (i == 0) ? SurvivalSystem.Data.Resources.Length : ExplorerTeam.Data.Resources.Length;
-			var ContainerWidth = ContainerRectTR.rectTransform.rect.width;
-			var ContainerHeight = ContainerRectTR.rectTransform.rect.height;
+			var ContainerHeight = ContainerPanel.rectTransform.rect.height;
 			var Offset = GroupeWidth + GaugeSpacing;
 			// Survival gauges are laid out from the left so that the last one ends near the panel
 			// origin. Explorer gauges start one gauge width to the right. With a width of 40,
@@ -416,7 +415,7 @@ public class Gameplay : MonoBehaviour
 				// moves on, which leaves a gap at that slot.
 				if (!m_ResourceGauges.TryGetValue(Resource, out Gauge))
 				{
-					Gauge = Instantiate(GaugePrefab, ContainerRectTR.transform).GetComponent<GaugeController>();
+					Gauge = Instantiate(GaugePrefab, ContainerPanel.transform).GetComponent<GaugeController>();
 					Gauge.transform.localPosition = new Vector3(X, Y, 0.0f);
 					if (i == 0)
 					{
